@@ -64,7 +64,7 @@ namespace CymeTro.EmbedIOModules
             return true;
         }
         
-        private void SetHeaders(IHttpResponse response, string localPath, string utcFileDateString)
+        internal static void SetHeaders(IHttpResponse response, string localPath, string utcFileDateString)
         {
             var extension = localPath.Contains(".") ? $".{localPath.Split('.').Last()}" : ".html";
             if (MimeTypes.Value.ContainsKey(extension))
