@@ -80,7 +80,7 @@ namespace CymeTro.Tests
         }
 
         [Fact]
-        public async Task RemoteFetchesTheUrlWithHeadAndRanges()
+        public async Task RemoteFetchesASlowUrlWithHeadAndRanges()
         {
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
@@ -94,7 +94,10 @@ namespace CymeTro.Tests
                 while (true)
                 {
                     var context = await remote.GetContextAsync();
-                    await context.Response.OutputStream.WriteAsync(Encoding.ASCII.GetBytes("0123456789"));
+                    // Half the file, then the rest after more than a second, as over a slow connection.
+                    await context.Response.OutputStream.WriteAsync(Encoding.ASCII.GetBytes("01234"));
+                    await Task.Delay(1100);
+                    await context.Response.OutputStream.WriteAsync(Encoding.ASCII.GetBytes("56789"));
                     context.Response.Close();
                 }
             });

@@ -35,7 +35,7 @@ namespace CymeTro.EmbedIOModules
                 var partialHeader = context.RequestHeader("Range");
                 
                 using var httpClient = new HttpClient {Timeout = TimeSpan.FromMilliseconds(1000)};
-                var response = await httpClient.GetAsync(remotePath);
+                var response = await httpClient.GetAsync(remotePath, HttpCompletionOption.ResponseHeadersRead);
                 buffer = new MemoryStream(await response.Content.ReadAsByteArrayAsync());
                 
                 if (buffer == null) return false;
