@@ -36,6 +36,7 @@ namespace CymeTro.EmbedIOModules
                 
                 using var httpClient = new HttpClient {Timeout = TimeSpan.FromMilliseconds(1000)};
                 var response = await httpClient.GetAsync(remotePath, HttpCompletionOption.ResponseHeadersRead);
+                response.EnsureSuccessStatusCode();
                 buffer = new MemoryStream(await response.Content.ReadAsByteArrayAsync());
                 
                 if (buffer == null) return false;
@@ -66,7 +67,7 @@ namespace CymeTro.EmbedIOModules
         
         internal static void SetHeaders(IHttpResponse response, string localPath, string utcFileDateString)
         {
-            var extension = localPath.Contains(".") ? $".{localPath.Split('.').Last()}" : ".html";
+            var extension = localPath.Split('/').Last().Contains(".") ? $".{localPath.Split('.').Last()}" : ".html";
             if (MimeTypes.Value.ContainsKey(extension))
                 response.ContentType = MimeTypes.Value[extension];
 
