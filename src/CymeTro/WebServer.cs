@@ -70,7 +70,8 @@ namespace CymeTro
                         return c;
                     });
 
-                    _server.RunAsync(_cancellationTokenSource.Token);
+                    var running = _server.RunAsync(_cancellationTokenSource.Token);
+                    if (running.IsFaulted) running.GetAwaiter().GetResult();
                 
                     _port = i;
                     return;
