@@ -117,8 +117,7 @@ namespace CymeTro
             // If application was in the background, usually the native implementation raises the app and optionally display a system notification.
             public PushNotificationReceivedRequest()
             {
-                // The doubled semicolon is an empty statement and has no effect.
-                command = Command.pushNotificationReceived;;
+                command = Command.pushNotificationReceived;
             }
             
             public PushNotification pushNotification;
